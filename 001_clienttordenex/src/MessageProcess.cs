@@ -14,6 +14,12 @@ using System.Data.SQLite;
 
 namespace client_tordenex
 {
+    public delegate void ShowInfo_Handler(string info, string msg);               //显示信息
+    public delegate bool ShowPrintPreview_Handler(PrintDocument pd);             //显示打印预览，返回是否已打印
+    public delegate void ShakePrintPreview_Handler();                            //窗口闪动提示用户
+    public delegate int PrintTypesetting_Handler(Graphics g, JObject args, bool is_prepare); //打印排版，返回排版高度
+    public delegate void IssueRFCard_Handler(string cardData);                   //向卡机写入门卡数据
+
     class MessageProcess
     {
         /** 处理程序会抛出的几种事件定义 */
@@ -111,12 +117,56 @@ namespace client_tordenex
             command.ExecuteNonQuery();
         }
 
+        /// <summary>
+        /// Runs msg["cmd"] on msg["args"] in the output language; a cmd is the name of its job's
+        /// method. Any other cmd returns false.
+        /// </summary>
+        public bool Process(JObject msg)
+        {
+            Lang.SetLang(Language);
+            string cmd = msg["cmd"].ToString();
+            JObject args = msg["args"] as JObject;
+            switch (cmd)
+            {
+                case "print_tordenex_order_x58":
+                    return print_x58(print_tordenex_order_x58, args, cmd);
+                case "print_tordenex_qrcode":
+                    return print_x58(print_tordenex_qrcode, args, cmd);
+                case "print_qrmaster_room":
+                    return print_x58(print_qrmaster_room, args, cmd);
+                case "print_qrmaster_master":
+                    return print_x58(print_qrmaster_master, args, cmd);
+                case "print_tordenex_order_a4":
+                    return print_a4(print_tordenex_order_a4, args, cmd);
+                case "issue_rfcard_t57m1":
+                    return issue_rfcard_t57m1(delegate(string cardData) { _t57m1.get_WriteCard57M1(cardData); }, args);
+                case "issue_rfcard_qrm1":
+                    return issue_rfcard_qrm1(delegate(string cardData) { _qrm1.get_WriteCardQRM1(cardData); }, args);
+                case "issue_bluetooth_card":
+                    return issue_bluetooth_card(args);
+                case "read_btcard":
+                    return read_btcard(args);
+                case "clear_btcard":
+                    return clear_btcard(args);
+                case "read_rfcard_t57m1":
+                    return read_rfcard_t57m1(args);
+                case "clear_rfcard_t57m1":
+                    return clear_rfcard_t57m1();
+                case "read_rfcard_qrm1":
+                    return read_rfcard_qrm1(args);
+                case "clear_rfcard_qrm1":
+                    return clear_rfcard_qrm1();
+                default:
+                    return false;
+            }
+        }
+
         //默认原始的X58打印机打印排版函数
         public bool print_x58(PrintTypesetting_Handler t, JObject args, string print_name)
         {                        
             PrintDocument pd = new PrintDocument();
             pd.DocumentName = print_name; //打印作业的名字
-            Graphics measureGraphics = pd.PrinterSettings.CreateMeasurementGraphics();
+            Graphics measureGraphics = Graphics.FromImage(new Bitmap(1, 1));
             measureGraphics.PageUnit = GraphicsUnit.Document;
 
             // The layout callback runs twice: once here with is_prepare true to measure total
@@ -172,7 +222,7 @@ namespace client_tordenex
         {                        
             PrintDocument pd = new PrintDocument();
             pd.DocumentName = print_name; //打印作业的名字
-            Graphics measureGraphics = pd.PrinterSettings.CreateMeasurementGraphics();
+            Graphics measureGraphics = Graphics.FromImage(new Bitmap(1, 1));
             measureGraphics.PageUnit = GraphicsUnit.Document;
 
             // This height is measured but never used; the A4 page size below is fixed at 827 by
