@@ -75,7 +75,11 @@ namespace client_tordenex
                     MessageProcess.Instance.Process(msg);
                 }
             }
-            catch (IOException) { } //连接已断开
+            catch (IOException) { }
+            lock (_write_lock)
+            {
+                _writer = null; //连接已断开，不再发送
+            }
         }
 
         /// <summary>
