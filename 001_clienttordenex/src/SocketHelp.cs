@@ -14,7 +14,6 @@ namespace client_tordenex
     class SocketHelp
     {
         private static SocketHelp _instance;
-        private TcpClient _client;
         private StreamWriter _writer;
         private readonly object _write_lock = new object();
 
@@ -41,15 +40,16 @@ namespace client_tordenex
             {
                 ip = Common.SERVER_IP_TORDENEX;
             }
+            TcpClient client;
             try
             {
-                _client = new TcpClient(ip, int.Parse(Common.SERVER_PORT_TORDENEX));
+                client = new TcpClient(ip, int.Parse(Common.SERVER_PORT_TORDENEX));
             }
             catch (SocketException)
             {
                 return false;
             }
-            NetworkStream stream = _client.GetStream();
+            NetworkStream stream = client.GetStream();
             lock (_write_lock)
             {
                 _writer = new StreamWriter(stream, new UTF8Encoding(false));
