@@ -79,6 +79,31 @@ namespace tests
         }
 
         [Fact]
+        public void x58_order_preview_shows_the_hotel_name()
+        {
+            bool result;
+            PrintDocument pd = preview("print_tordenex_order_x58", order(), out result);
+            PreviewPrintController controller = new PreviewPrintController();
+            pd.PrintController = controller;
+            pd.Print();
+
+            // The hotel name stands in the top 72 document units, 24 hundredths of an inch.
+            Bitmap page = new Bitmap(controller.GetPreviewPageInfo()[0].Image);
+            int dark = 0;
+            for (int y = 0; y < 24; y++)
+            {
+                for (int x = 0; x < page.Width; x++)
+                {
+                    if (page.GetPixel(x, y).GetBrightness() < 0.5f)
+                    {
+                        dark++;
+                    }
+                }
+            }
+            Assert.True(dark > 20, dark + " dark pixels");
+        }
+
+        [Fact]
         public void a4_order_page_is_fixed()
         {
             bool result;

@@ -161,6 +161,20 @@ namespace client_tordenex
             }
         }
 
+        // The page is drawn on a 300-dpi image, a document unit a pixel, and the image is
+        // printed: under Mono, text drawn straight on the printer or the preview at
+        // GraphicsUnit.Document is lost or misplaced.
+        private void draw_page(PrintTypesetting_Handler t, JObject args, PaperSize paper, Graphics g)
+        {
+            Bitmap page = new Bitmap(paper.Width * 3, paper.Height * 3);
+            page.SetResolution(300, 300);
+            Graphics pageGraphics = Graphics.FromImage(page);
+            pageGraphics.PageUnit = GraphicsUnit.Document;
+            t(pageGraphics, args, false);
+            g.PageUnit = GraphicsUnit.Document;
+            g.DrawImage(page, 0, 0, page.Width, page.Height);
+        }
+
         //默认原始的X58打印机打印排版函数
         public bool print_x58(PrintTypesetting_Handler t, JObject args, string print_name)
         {                        
@@ -183,8 +197,7 @@ namespace client_tordenex
 
             pd.PrintPage += delegate(object sender, PrintPageEventArgs e)
             {
-                e.Graphics.PageUnit = GraphicsUnit.Document;
-                t(e.Graphics, args, false);
+                draw_page(t, args, pd.DefaultPageSettings.PaperSize, e.Graphics);
             };	//最终使用这个引擎：PrintDocument类是。NET 框架中加载和配置某个特定打印机的引擎，使用实例进行实际打印
 
             if (args.Property("copies") != null)
@@ -236,8 +249,7 @@ namespace client_tordenex
 
             pd.PrintPage += delegate(object sender, PrintPageEventArgs e)
             {
-                e.Graphics.PageUnit = GraphicsUnit.Document;
-                t(e.Graphics, args, false);
+                draw_page(t, args, pd.DefaultPageSettings.PaperSize, e.Graphics);
             };	//最终使用这个引擎：PrintDocument类是。NET 框架中加载和配置某个特定打印机的引擎，使用实例进行实际打印
             
             if (args.Property("copies") != null)
