@@ -166,13 +166,18 @@ namespace client_tordenex
         // GraphicsUnit.Document is lost or misplaced.
         private void draw_page(PrintTypesetting_Handler t, JObject args, PaperSize paper, Graphics g)
         {
-            Bitmap page = new Bitmap(paper.Width * 3, paper.Height * 3);
-            page.SetResolution(300, 300);
-            Graphics pageGraphics = Graphics.FromImage(page);
-            pageGraphics.PageUnit = GraphicsUnit.Document;
-            t(pageGraphics, args, false);
-            g.PageUnit = GraphicsUnit.Document;
-            g.DrawImage(page, 0, 0, page.Width, page.Height);
+            // An A4 page is some 35 MB, so the image is freed once it is printed.
+            using (Bitmap page = new Bitmap(paper.Width * 3, paper.Height * 3))
+            {
+                page.SetResolution(300, 300);
+                using (Graphics pageGraphics = Graphics.FromImage(page))
+                {
+                    pageGraphics.PageUnit = GraphicsUnit.Document;
+                    t(pageGraphics, args, false);
+                }
+                g.PageUnit = GraphicsUnit.Document;
+                g.DrawImage(page, 0, 0, page.Width, page.Height);
+            }
         }
 
         //默认原始的X58打印机打印排版函数
