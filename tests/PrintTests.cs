@@ -49,6 +49,22 @@ namespace tests
             return g;
         }
 
+        private static int dark_pixels(Bitmap page, Rectangle r)
+        {
+            int dark = 0;
+            for (int y = r.Top; y < r.Bottom; y++)
+            {
+                for (int x = r.Left; x < r.Right; x++)
+                {
+                    if (page.GetPixel(x, y).GetBrightness() < 0.5f)
+                    {
+                        dark++;
+                    }
+                }
+            }
+            return dark;
+        }
+
         private PrintDocument preview(string cmd, JObject args, out bool result)
         {
             PrintDocument shown = null;
@@ -89,17 +105,7 @@ namespace tests
 
             // The hotel name stands in the top 72 document units, 24 hundredths of an inch.
             Bitmap page = new Bitmap(controller.GetPreviewPageInfo()[0].Image);
-            int dark = 0;
-            for (int y = 0; y < 24; y++)
-            {
-                for (int x = 0; x < page.Width; x++)
-                {
-                    if (page.GetPixel(x, y).GetBrightness() < 0.5f)
-                    {
-                        dark++;
-                    }
-                }
-            }
+            int dark = dark_pixels(page, new Rectangle(0, 0, page.Width, 24));
             Assert.True(dark > 20, dark + " dark pixels");
         }
 
@@ -144,17 +150,7 @@ namespace tests
             if (qrcode != null)
             {
                 Rectangle r = qrcode.Value;
-                int dark = 0;
-                for (int y = r.Top; y < r.Bottom; y++)
-                {
-                    for (int x = r.Left; x < r.Right; x++)
-                    {
-                        if (page.GetPixel(x, y).GetBrightness() < 0.5f)
-                        {
-                            dark++;
-                        }
-                    }
-                }
+                int dark = dark_pixels(page, r);
                 Assert.InRange(dark, r.Width * r.Height / 4, r.Width * r.Height * 3 / 4);
                 Assert.True(page.GetPixel(r.Left + 4, r.Top + 4).GetBrightness() < 0.5f); //the finder pattern's corner
             }
