@@ -94,6 +94,7 @@ namespace client_tordenex
             command.Parameters.AddWithValue("@cmd", msg["cmd"].ToString());
             command.Parameters.AddWithValue("@args", Newtonsoft.Json.JsonConvert.SerializeObject(msg["args"]));
             command.ExecuteNonQuery();
+            command.Dispose();
             if (msg["args"] is JObject)
             {
                 JObject args = (JObject)msg["args"];
@@ -185,7 +186,8 @@ namespace client_tordenex
         {                        
             PrintDocument pd = new PrintDocument();
             pd.DocumentName = print_name; //打印作业的名字
-            Graphics measureGraphics = Graphics.FromImage(new Bitmap(1, 1));
+            Bitmap measureImage = new Bitmap(1, 1);
+            Graphics measureGraphics = Graphics.FromImage(measureImage);
             measureGraphics.PageUnit = GraphicsUnit.Document;
 
             // The layout callback runs twice: once here with is_prepare true to measure total
@@ -193,6 +195,8 @@ namespace client_tordenex
             // divided by 3 to get paper hundredths of an inch, e.g. a returned 900 gives a
             // 300-high page.
             int page_height = t(measureGraphics, args, true) / 3; //3:1 的纸张比例
+            measureGraphics.Dispose();
+            measureImage.Dispose();
             // Width is fixed at 200 hundredths of an inch and height never drops below 225, so a
             // short receipt still gets a full-size slip.
             pd.DefaultPageSettings.PaperSize = new PaperSize("Custum", 200, page_height >= 225 ? page_height : 225); 
@@ -240,13 +244,16 @@ namespace client_tordenex
         {                        
             PrintDocument pd = new PrintDocument();
             pd.DocumentName = print_name; //打印作业的名字
-            Graphics measureGraphics = Graphics.FromImage(new Bitmap(1, 1));
+            Bitmap measureImage = new Bitmap(1, 1);
+            Graphics measureGraphics = Graphics.FromImage(measureImage);
             measureGraphics.PageUnit = GraphicsUnit.Document;
 
             // This height is measured but never used; the A4 page size below is fixed at 827 by
             // 1169 hundredths of an inch whatever the content length. The measuring pass still
             // runs and still needs every args key the layout reads.
             int page_height = t(measureGraphics, args, true) / 3; //3:1 的纸张比例
+            measureGraphics.Dispose();
+            measureImage.Dispose();
             pd.DefaultPageSettings.PaperSize = new PaperSize("Custum", 827, 1169);
             pd.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
             pd.OriginAtMargins = true;
@@ -1103,6 +1110,7 @@ namespace client_tordenex
             string old_cardData = _t57m1.ReadCard57M1;
             if (string.IsNullOrEmpty(old_cardData)) 
             {
+                int g_nResult = _t57m1.CloseUSB57M1;
                 if (OnInfo != null)
                 {
                     OnInfo("issue_error_unknown_card", "");
@@ -1125,6 +1133,7 @@ namespace client_tordenex
             // The write counts as successful only if the new read contains "|T15|".
             if (string.IsNullOrEmpty(cardData) || (cardData.IndexOf("|T15|") == -1))
             {
+                int g_nResult = _t57m1.CloseUSB57M1;
                 if (OnInfo != null)
                 {
                     OnInfo("issue_write_error", "");
@@ -1134,7 +1143,6 @@ namespace client_tordenex
 
             _t57m1.get_Buzzer57M1(20);
 
-            // USB is closed only on the success path; every early return leaves the device open.
             int result = _t57m1.CloseUSB57M1;
 
             //report
@@ -1175,6 +1183,7 @@ namespace client_tordenex
             string old_cardData = _qrm1.ReadCardQRM1;
             if (string.IsNullOrEmpty(old_cardData))
             {
+                int g_nResult = _qrm1.CloseUSBQRM1;
                 if (OnInfo != null)
                 {
                     OnInfo("issue_error_unknown_card", "");
@@ -1194,6 +1203,7 @@ namespace client_tordenex
             }
             if (string.IsNullOrEmpty(cardData) || (cardData.IndexOf("|T15|") == -1))
             {
+                int g_nResult = _qrm1.CloseUSBQRM1;
                 if (OnInfo != null)
                 {
                     OnInfo("issue_write_error", "");
@@ -1428,7 +1438,6 @@ namespace client_tordenex
                 if (!string.IsNullOrEmpty(cardData))
                 {
                     _t57m1.get_Buzzer57M1(20);
-                    // The device is closed only after a successful read.
                     int g_nResult = _t57m1.CloseUSB57M1;
                     report_data["cardData"] = cardData;
                     report_data["error"] = false;
@@ -1436,6 +1445,7 @@ namespace client_tordenex
                 }
                 else
                 {
+                    int g_nResult = _t57m1.CloseUSB57M1;
                     if (OnInfo != null)
                     {
                         OnInfo("issue_error_unknown_card", "");
@@ -1477,6 +1487,7 @@ namespace client_tordenex
                 }
                 else
                 {
+                    int g_nResult = _t57m1.CloseUSB57M1;
                     if (OnInfo != null)                    
                     {
                         OnInfo("issue_error_unknown_card", "");
@@ -1519,6 +1530,7 @@ namespace client_tordenex
                 }
                 else
                 {
+                    int g_nResult = _qrm1.CloseUSBQRM1;
                     if (OnInfo != null)
                     {
                         OnInfo("issue_error_unknown_card", "");
@@ -1558,6 +1570,7 @@ namespace client_tordenex
                 }
                 else
                 {
+                    int g_nResult = _qrm1.CloseUSBQRM1;
                     if (OnInfo != null)
                     {
                         OnInfo("issue_error_unknown_card", "");
@@ -1608,6 +1621,7 @@ namespace client_tordenex
             Bitmap codeImage = new Bitmap(size.CodeWidth, size.CodeWidth);
             Graphics g = Graphics.FromImage(codeImage);
             render.Draw(g, qr.Matrix, new Point(0, 0));
+            g.Dispose();
             return codeImage;
         }
 

@@ -134,6 +134,7 @@ namespace braronix
 
         public static JObject GetJson(string url)
         {
+            HttpWebResponse resp = null;
             try
             {
                 HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(url);
@@ -143,7 +144,7 @@ namespace braronix
                 req.ContentType = "application/json; charset=UTF-8";
                 req.AutomaticDecompression = DecompressionMethods.GZip;
                 req.UserAgent = "BraronixClient";
-                HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+                resp = (HttpWebResponse)req.GetResponse();
                 Stream resp_stream = resp.GetResponseStream();
                 StreamReader resp_stream_reader = new StreamReader(resp_stream, Encoding.UTF8);
                 string result = resp_stream_reader.ReadToEnd();
@@ -161,6 +162,10 @@ namespace braronix
             }
             catch
             {
+                if (resp != null)
+                {
+                    resp.Close();
+                }
                 return null;
             }
         }
