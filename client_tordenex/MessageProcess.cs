@@ -63,10 +63,10 @@ namespace client_tordenex
         {
             // On first run, this creates the database file and the msg table. The existence check
             // runs only once, so a file that exists but has no table is not repaired.
-            if (!System.IO.File.Exists("message.sqlite"))
+            if (!System.IO.File.Exists(Common.FILE_SQLLITE))
             {
-                SQLiteConnection.CreateFile("message.sqlite");
-                _conn = new SQLiteConnection(string.Format("Data Source={0};Version=3;", "message.sqlite"));
+                SQLiteConnection.CreateFile(Common.FILE_SQLLITE);
+                _conn = new SQLiteConnection(string.Format("Data Source={0};Version=3;", Common.FILE_SQLLITE));
                 _conn.Open();
                 string sql = "create table msg ([id] integer PRIMARY KEY autoincrement NOT NULL,[user_identity] varchar(50) NOT NULL, [cmd] varchar(20) NOT NULL, [args] varchar(5000) NOT NULL DEFAULT '', [info] varchar(50) NOT NULL DEFAULT '', [status] int NOT NULL DEFAULT 0, [addtime] TimeStamp NOT NULL DEFAULT (datetime('now','localtime')))";
                 SQLiteCommand command = new SQLiteCommand(sql, _conn);
@@ -74,7 +74,7 @@ namespace client_tordenex
             }
             else
             {
-                _conn = new SQLiteConnection(string.Format("Data Source={0};Version=3;", "message.sqlite"));
+                _conn = new SQLiteConnection(string.Format("Data Source={0};Version=3;", Common.FILE_SQLLITE));
                 _conn.Open();
             }
             _t57m1 = new IEV957M1.IEV957M1CLSClass();
