@@ -248,10 +248,10 @@ namespace client_tordenex
             Graphics measureGraphics = Graphics.FromImage(measureImage);
             measureGraphics.PageUnit = GraphicsUnit.Document;
 
-            // This height is measured but never used; the A4 page size below is fixed at 827 by
+            // The measured height is not used: the A4 page size below is fixed at 827 by
             // 1169 hundredths of an inch whatever the content length. The measuring pass still
             // runs and still needs every args key the layout reads.
-            int page_height = t(measureGraphics, args, true) / 3; //3:1 的纸张比例
+            t(measureGraphics, args, true);
             measureGraphics.Dispose();
             measureImage.Dispose();
             pd.DefaultPageSettings.PaperSize = new PaperSize("Custum", 827, 1169);
@@ -1110,7 +1110,7 @@ namespace client_tordenex
             string old_cardData = _t57m1.ReadCard57M1;
             if (string.IsNullOrEmpty(old_cardData)) 
             {
-                int g_nResult = _t57m1.CloseUSB57M1;
+                _ = _t57m1.CloseUSB57M1;
                 if (OnInfo != null)
                 {
                     OnInfo("issue_error_unknown_card", "");
@@ -1133,7 +1133,7 @@ namespace client_tordenex
             // The write counts as successful only if the new read contains "|T15|".
             if (string.IsNullOrEmpty(cardData) || (cardData.IndexOf("|T15|") == -1))
             {
-                int g_nResult = _t57m1.CloseUSB57M1;
+                _ = _t57m1.CloseUSB57M1;
                 if (OnInfo != null)
                 {
                     OnInfo("issue_write_error", "");
@@ -1143,7 +1143,7 @@ namespace client_tordenex
 
             _t57m1.get_Buzzer57M1(20);
 
-            int result = _t57m1.CloseUSB57M1;
+            _ = _t57m1.CloseUSB57M1;
 
             //report
             JObject report_data = new JObject();
@@ -1183,7 +1183,7 @@ namespace client_tordenex
             string old_cardData = _qrm1.ReadCardQRM1;
             if (string.IsNullOrEmpty(old_cardData))
             {
-                int g_nResult = _qrm1.CloseUSBQRM1;
+                _ = _qrm1.CloseUSBQRM1;
                 if (OnInfo != null)
                 {
                     OnInfo("issue_error_unknown_card", "");
@@ -1203,7 +1203,7 @@ namespace client_tordenex
             }
             if (string.IsNullOrEmpty(cardData) || (cardData.IndexOf("|T15|") == -1))
             {
-                int g_nResult = _qrm1.CloseUSBQRM1;
+                _ = _qrm1.CloseUSBQRM1;
                 if (OnInfo != null)
                 {
                     OnInfo("issue_write_error", "");
@@ -1213,7 +1213,7 @@ namespace client_tordenex
 
             _qrm1.get_BuzzerQRM1(20);
 
-            int result = _qrm1.CloseUSBQRM1;
+            _ = _qrm1.CloseUSBQRM1;
 
             //report
             JObject report_data = new JObject();
@@ -1438,14 +1438,14 @@ namespace client_tordenex
                 if (!string.IsNullOrEmpty(cardData))
                 {
                     _t57m1.get_Buzzer57M1(20);
-                    int g_nResult = _t57m1.CloseUSB57M1;
+                    _ = _t57m1.CloseUSB57M1;
                     report_data["cardData"] = cardData;
                     report_data["error"] = false;
                     result = true;
                 }
                 else
                 {
-                    int g_nResult = _t57m1.CloseUSB57M1;
+                    _ = _t57m1.CloseUSB57M1;
                     if (OnInfo != null)
                     {
                         OnInfo("issue_error_unknown_card", "");
@@ -1476,9 +1476,9 @@ namespace client_tordenex
                 {
                     // The erase result is ignored; success is reported once a card was readable
                     // before the erase.
-                    int g_nResult = _t57m1.EraseCard57M1;
+                    _ = _t57m1.EraseCard57M1;
                     _t57m1.get_Buzzer57M1(20);
-                    g_nResult = _t57m1.CloseUSB57M1;
+                    _ = _t57m1.CloseUSB57M1;
                     if (OnInfo != null)
                     {
                         OnInfo("clear_card_success", "");
@@ -1487,7 +1487,7 @@ namespace client_tordenex
                 }
                 else
                 {
-                    int g_nResult = _t57m1.CloseUSB57M1;
+                    _ = _t57m1.CloseUSB57M1;
                     if (OnInfo != null)                    
                     {
                         OnInfo("issue_error_unknown_card", "");
@@ -1523,14 +1523,14 @@ namespace client_tordenex
                 if (!string.IsNullOrEmpty(cardData))
                 {
                     _qrm1.get_BuzzerQRM1(20);
-                    int g_nResult = _qrm1.CloseUSBQRM1;
+                    _ = _qrm1.CloseUSBQRM1;
                     report_data["cardData"] = cardData;
                     report_data["error"] = false;
                     result = true;
                 }
                 else
                 {
-                    int g_nResult = _qrm1.CloseUSBQRM1;
+                    _ = _qrm1.CloseUSBQRM1;
                     if (OnInfo != null)
                     {
                         OnInfo("issue_error_unknown_card", "");
@@ -1559,9 +1559,9 @@ namespace client_tordenex
                 string cardData = _qrm1.ReadCardQRM1;
                 if (!string.IsNullOrEmpty(cardData))
                 {
-                    int g_nResult = _qrm1.EraseCardQRM1;
+                    _ = _qrm1.EraseCardQRM1;
                     _qrm1.get_BuzzerQRM1(20);
-                    g_nResult = _qrm1.CloseUSBQRM1;                    
+                    _ = _qrm1.CloseUSBQRM1;                    
                     if (OnInfo != null)
                     {
                         OnInfo("clear_card_success", "");
@@ -1570,7 +1570,7 @@ namespace client_tordenex
                 }
                 else
                 {
-                    int g_nResult = _qrm1.CloseUSBQRM1;
+                    _ = _qrm1.CloseUSBQRM1;
                     if (OnInfo != null)
                     {
                         OnInfo("issue_error_unknown_card", "");
