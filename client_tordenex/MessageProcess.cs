@@ -165,7 +165,7 @@ namespace client_tordenex
         // The page is drawn on a 300-dpi image, a document unit a pixel, and the image is
         // printed: under Mono, text drawn straight on the printer or the preview at
         // GraphicsUnit.Document is lost or misplaced.
-        private void draw_page(PrintTypesetting_Handler t, JObject args, PaperSize paper, Graphics g)
+        private void draw_page(PrintTypesetting_Handler typesetting, JObject args, PaperSize paper, Graphics g)
         {
             // An A4 page is some 35 MB, so the image is freed once it is printed.
             using (Bitmap page = new Bitmap(paper.Width * 3, paper.Height * 3))
@@ -174,7 +174,7 @@ namespace client_tordenex
                 using (Graphics pageGraphics = Graphics.FromImage(page))
                 {
                     pageGraphics.PageUnit = GraphicsUnit.Document;
-                    t(pageGraphics, args, false);
+                    typesetting(pageGraphics, args, false);
                 }
                 g.PageUnit = GraphicsUnit.Document;
                 g.DrawImage(page, 0, 0, page.Width, page.Height);
@@ -182,7 +182,7 @@ namespace client_tordenex
         }
 
         //默认原始的X58打印机打印排版函数
-        public bool print_x58(PrintTypesetting_Handler t, JObject args, string print_name)
+        public bool print_x58(PrintTypesetting_Handler typesetting, JObject args, string print_name)
         {                        
             PrintDocument pd = new PrintDocument();
             pd.DocumentName = print_name; //打印作业的名字
@@ -194,7 +194,7 @@ namespace client_tordenex
             // height without drawing, then again in PrintPage to draw. The returned height is
             // divided by 3 to get paper hundredths of an inch, e.g. a returned 900 gives a
             // 300-high page.
-            int page_height = t(measureGraphics, args, true) / 3; //3:1 的纸张比例
+            int page_height = typesetting(measureGraphics, args, true) / 3; //3:1 的纸张比例
             measureGraphics.Dispose();
             measureImage.Dispose();
             // Width is fixed at 200 hundredths of an inch and height never drops below 225, so a
@@ -206,7 +206,7 @@ namespace client_tordenex
 
             pd.PrintPage += delegate(object sender, PrintPageEventArgs e)
             {
-                draw_page(t, args, pd.DefaultPageSettings.PaperSize, e.Graphics);
+                draw_page(typesetting, args, pd.DefaultPageSettings.PaperSize, e.Graphics);
             };	//最终使用这个引擎：PrintDocument类是。NET 框架中加载和配置某个特定打印机的引擎，使用实例进行实际打印
 
             if (args.Property("copies") != null)
@@ -240,7 +240,7 @@ namespace client_tordenex
             return false;
         }
       //默认原始的A4打印机打印排版函数
-        public bool print_a4(PrintTypesetting_Handler t, JObject args, string print_name)
+        public bool print_a4(PrintTypesetting_Handler typesetting, JObject args, string print_name)
         {                        
             PrintDocument pd = new PrintDocument();
             pd.DocumentName = print_name; //打印作业的名字
@@ -251,7 +251,7 @@ namespace client_tordenex
             // The measured height is not used: the A4 page size below is fixed at 827 by
             // 1169 hundredths of an inch whatever the content length. The measuring pass still
             // runs and still needs every args key the layout reads.
-            t(measureGraphics, args, true);
+            typesetting(measureGraphics, args, true);
             measureGraphics.Dispose();
             measureImage.Dispose();
             pd.DefaultPageSettings.PaperSize = new PaperSize("Custum", 827, 1169);
@@ -261,7 +261,7 @@ namespace client_tordenex
 
             pd.PrintPage += delegate(object sender, PrintPageEventArgs e)
             {
-                draw_page(t, args, pd.DefaultPageSettings.PaperSize, e.Graphics);
+                draw_page(typesetting, args, pd.DefaultPageSettings.PaperSize, e.Graphics);
             };	//最终使用这个引擎：PrintDocument类是。NET 框架中加载和配置某个特定打印机的引擎，使用实例进行实际打印
             
             if (args.Property("copies") != null)
@@ -1096,7 +1096,7 @@ namespace client_tordenex
         }
 
         //发放T57M1门卡
-        public bool issue_rfcard_t57m1(IssueRFCard_Handler i, JObject data)
+        public bool issue_rfcard_t57m1(IssueRFCard_Handler write_card, JObject data)
         {
             if (_t57m1.OpenUSB57M1 != 0)
             {
@@ -1119,7 +1119,7 @@ namespace client_tordenex
             }
 
             //线程产生，进入等待事件
-            i(data["cardData"].ToString());
+            write_card(data["cardData"].ToString());
 
 
             string cardData = _t57m1.ReadCard57M1;
@@ -1169,7 +1169,7 @@ namespace client_tordenex
         }
 
         //发放QRM1门卡
-        public bool issue_rfcard_qrm1(IssueRFCard_Handler i, JObject data)
+        public bool issue_rfcard_qrm1(IssueRFCard_Handler write_card, JObject data)
         {
             if (_qrm1.OpenUSBQRM1 != 0)
             {
@@ -1192,7 +1192,7 @@ namespace client_tordenex
             }
 
             //线程产生，进入等待事件
-            i(data["cardData"].ToString());
+            write_card(data["cardData"].ToString());
 
 
             string cardData = _qrm1.ReadCardQRM1;
