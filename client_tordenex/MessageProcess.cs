@@ -503,9 +503,9 @@ namespace client_tordenex
             format_center.Alignment = StringAlignment.Center;
             format_center.LineAlignment = StringAlignment.Center;
 
-            StringFormat format_left_center = new StringFormat();
-            format_left_center.Alignment = StringAlignment.Near;
-            format_left_center.LineAlignment = StringAlignment.Near;
+            StringFormat format_left = new StringFormat();
+            format_left.Alignment = StringAlignment.Near;
+            format_left.LineAlignment = StringAlignment.Near;
 
             StringFormat format_right = new StringFormat();
             format_right.Alignment = StringAlignment.Far;
@@ -534,23 +534,23 @@ namespace client_tordenex
             //user info
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_userinfo"), font12, title_b, 200, start, format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_userinfo"), font12, title_b, 200, start, format_left);
             }
             start += 108;
 
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_guestname"), font10, value_b, 200, start, format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_guestname"), font10, value_b, 200, start, format_left);
                 // Several x positions come from language resources parsed with int.Parse, so each
                 // language can place values after labels of different width. A missing or
                 // non-numeric resource throws here.
-                g.DrawString(args["guest_name"].ToString(), font10, title_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_guestname")), start, format_left_center);
+                g.DrawString(args["guest_name"].ToString(), font10, title_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_guestname")), start, format_left);
 
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_mobile"), font10, value_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_mobile")), start, format_left_center);
-                g.DrawString(args["areacode"].ToString() + " " + args["mobile"].ToString(), font10, title_b, 1030, start, format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_mobile"), font10, value_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_mobile")), start, format_left);
+                g.DrawString(args["areacode"].ToString() + " " + args["mobile"].ToString(), font10, title_b, 1030, start, format_left);
 
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_certificate_no"), font10, value_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_certificate_no")), start, format_left_center);
-                g.DrawString(args["certificate_no"].ToString(), font10, title_b, 1830, start, format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_certificate_no"), font10, value_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_certificate_no")), start, format_left);
+                g.DrawString(args["certificate_no"].ToString(), font10, title_b, 1830, start, format_left);
             }
             start += 135;
 
@@ -566,7 +566,7 @@ namespace client_tordenex
             //order info
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_orderinfo"), font12, title_b, 200, start, format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_orderinfo"), font12, title_b, 200, start, format_left);
             }
             start += 108;
 
@@ -605,10 +605,10 @@ namespace client_tordenex
             start += 50;
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_orderprice"), font10, value_b, 200, start, format_left_center);
-                g.DrawString(args["order_price"].ToString(), font10, title_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_orderprice")), start, format_left_center);
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_vipprice"), font10, value_b, 800, start, format_left_center);
-                g.DrawString(args["discount_price"].ToString(), font10, title_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_vipprice")), start, format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_orderprice"), font10, value_b, 200, start, format_left);
+                g.DrawString(args["order_price"].ToString(), font10, title_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_orderprice")), start, format_left);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_vipprice"), font10, value_b, 800, start, format_left);
+                g.DrawString(args["discount_price"].ToString(), font10, title_b, int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_vipprice")), start, format_left);
             }
             start += 125;
 
@@ -626,7 +626,7 @@ namespace client_tordenex
             {
                 if (!is_prepare)
                 {
-                    g.DrawString(Lang.GetString("print_tordenex_order_a4_receiveinfo"), font12, title_b, 200, start, format_left_center);
+                    g.DrawString(Lang.GetString("print_tordenex_order_a4_receiveinfo"), font12, title_b, 200, start, format_left);
                 }
                 start += 108;
 
@@ -651,7 +651,7 @@ namespace client_tordenex
                         if (!is_prepare)
                         {
                             g.DrawString( pay_name + "：" , font10, value_b, new Rectangle(200, start + start_offseti_cash, 700, height), format_right);
-                            g.DrawString(item["pay"].ToString(), font10, value_b, new Rectangle(900, start + start_offseti_cash, 1000, height), format_left_center);
+                            g.DrawString(item["pay"].ToString(), font10, value_b, new Rectangle(900, start + start_offseti_cash, 1000, height), format_left);
                         }
                         // Decimal.Parse uses the current culture, so an amount written with a
                         // different decimal separator may throw or be read wrongly.
@@ -663,7 +663,7 @@ namespace client_tordenex
                         if (!is_prepare)
                         {
                             g.DrawString(pay_name + "：", font10, value_b, new Rectangle(1240, start + start_offseti_card, 700, height), format_right);
-                            g.DrawString(item["pay"].ToString(), font10, value_b, new Rectangle(1940, start + start_offseti_card, 1000, height), format_left_center);
+                            g.DrawString(item["pay"].ToString(), font10, value_b, new Rectangle(1940, start + start_offseti_card, 1000, height), format_left);
                         }
                         sumin_card += Decimal.Parse(item["pay"].ToString());
                         start_offseti_card += height;
@@ -674,11 +674,11 @@ namespace client_tordenex
                 //stats
                 if (!is_prepare)
                 {
-                    g.DrawString(String.Format(Lang.GetString("print_tordenex_order_a4_received_money"), sumin_cash), font10, value_b, 200, start, format_left_center);
-                    g.DrawString(String.Format("{0:N2}", sumin_cash), font10, title_b, 430, start, format_left_center);
+                    g.DrawString(String.Format(Lang.GetString("print_tordenex_order_a4_received_money"), sumin_cash), font10, value_b, 200, start, format_left);
+                    g.DrawString(String.Format("{0:N2}", sumin_cash), font10, title_b, 430, start, format_left);
 
-                    g.DrawString(String.Format(Lang.GetString("print_tordenex_order_a4_received_deposit"), sumin_card), font10, value_b, 1240, start, format_left_center);
-                    g.DrawString(String.Format("{0:N2}", sumin_card), font10, title_b, 1470, start, format_left_center);
+                    g.DrawString(String.Format(Lang.GetString("print_tordenex_order_a4_received_deposit"), sumin_card), font10, value_b, 1240, start, format_left);
+                    g.DrawString(String.Format("{0:N2}", sumin_card), font10, title_b, 1470, start, format_left);
                 }
                 // The block advances by the taller of the two columns plus 50. For example, 3 left
                 // rows and 1 right row give 3×86+50 = 308.
@@ -698,7 +698,7 @@ namespace client_tordenex
             {
                 if (!is_prepare)
                 {
-                    g.DrawString(Lang.GetString("print_tordenex_order_a4_refundinfo"), font12, title_b, 200, start, format_left_center);
+                    g.DrawString(Lang.GetString("print_tordenex_order_a4_refundinfo"), font12, title_b, 200, start, format_left);
                 }
                 start += 108;
 
@@ -721,7 +721,7 @@ namespace client_tordenex
                         if (!is_prepare)
                         {
                             g.DrawString(pay_name + "：", font10, value_b, new Rectangle(200, start + start_offseto_cash, 700, height), format_right);
-                            g.DrawString(item["pay"].ToString(), font10, value_b, new Rectangle(900, start + start_offseto_cash, 1000, height), format_left_center);
+                            g.DrawString(item["pay"].ToString(), font10, value_b, new Rectangle(900, start + start_offseto_cash, 1000, height), format_left);
                         }
                         sumout_cash += Decimal.Parse(item["pay"].ToString());
                         start_offseto_cash += height;
@@ -731,7 +731,7 @@ namespace client_tordenex
                         if (!is_prepare)
                         {
                             g.DrawString(pay_name + "：", font10, value_b, new Rectangle(1240, start + start_offseto_card, 700, height), format_right);
-                            g.DrawString(item["pay"].ToString(), font10, value_b, new Rectangle(1940, start + start_offseto_card, 1000, height), format_left_center);
+                            g.DrawString(item["pay"].ToString(), font10, value_b, new Rectangle(1940, start + start_offseto_card, 1000, height), format_left);
                         }
                         sumout_card += Decimal.Parse(item["pay"].ToString());
                         start_offseto_card += height;
@@ -742,11 +742,11 @@ namespace client_tordenex
                 //stats
                 if (!is_prepare)
                 {
-                    g.DrawString(String.Format(Lang.GetString("print_tordenex_order_a4_refund_money"), sumout_cash), font10, value_b, 200, start, format_left_center);
-                    g.DrawString(String.Format("{0:N2}", sumout_cash), font10, title_b, 430, start, format_left_center);
+                    g.DrawString(String.Format(Lang.GetString("print_tordenex_order_a4_refund_money"), sumout_cash), font10, value_b, 200, start, format_left);
+                    g.DrawString(String.Format("{0:N2}", sumout_cash), font10, title_b, 430, start, format_left);
 
-                    g.DrawString(String.Format(Lang.GetString("print_tordenex_order_a4_refund_deposit"), sumout_card), font10, value_b, 1240, start, format_left_center);
-                    g.DrawString(String.Format("{0:N2}", sumout_card), font10, title_b, 1470, start, format_left_center);
+                    g.DrawString(String.Format(Lang.GetString("print_tordenex_order_a4_refund_deposit"), sumout_card), font10, value_b, 1240, start, format_left);
+                    g.DrawString(String.Format("{0:N2}", sumout_card), font10, title_b, 1470, start, format_left);
                 }
                 start += (start_offseto_cash > start_offseto_card ? start_offseto_cash : start_offseto_card) + 50;
 
@@ -762,35 +762,35 @@ namespace client_tordenex
             //footer
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_remark"), font12, title_b, 200, start, format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_remark"), font12, title_b, 200, start, format_left);
             }
             int offset = int.Parse(Lang.GetString("print_tordenex_order_a4_localtion_remark"));
             // The remark wraps inside the space from the resource offset to 200 units before the
             // right edge. Its measured height then moves everything below it down.
             SizeF max_size = new SizeF(width - offset-200, width);
-            SizeF size = g.MeasureString(args["remark"].ToString(), font10, max_size, format_left_center);
+            SizeF size = g.MeasureString(args["remark"].ToString(), font10, max_size, format_left);
             if (!is_prepare)
             {
-                g.DrawString(args["remark"].ToString(), font10, title_b, new RectangleF(offset, start, size.Width, size.Height), format_left_center);
+                g.DrawString(args["remark"].ToString(), font10, title_b, new RectangleF(offset, start, size.Width, size.Height), format_left);
             }
             start += Convert.ToInt32(size.Height);
             start += 86;
 
             if (!is_prepare)
             {
-                g.DrawString(args["tips1"].ToString(), font10, title_b, 200, start, format_left_center);
+                g.DrawString(args["tips1"].ToString(), font10, title_b, 200, start, format_left);
             }
             start += 108;
 
             if (!is_prepare)
             {
-                g.DrawString(args["tips2"].ToString(), font10, title_b, 200, start, format_left_center);
+                g.DrawString(args["tips2"].ToString(), font10, title_b, 200, start, format_left);
             }
             start += 300;
 
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_a4_signature"), font10, title_b, 1400, start, format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_a4_signature"), font10, title_b, 1400, start, format_left);
             }
 
 
