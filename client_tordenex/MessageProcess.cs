@@ -312,8 +312,8 @@ namespace client_tordenex
             format_left_center.LineAlignment = StringAlignment.Center;
 
 
-            Font font15 = new Font("微软雅黑", 8, FontStyle.Bold);
-            Font font10 = new Font("微软雅黑", 6.5f, FontStyle.Regular);
+            Font font8b = new Font("微软雅黑", 8, FontStyle.Bold);
+            Font font6 = new Font("微软雅黑", 6.5f, FontStyle.Regular);
 
 
             Pen pen = new Pen(Brushes.Black, 0.5f);
@@ -325,7 +325,7 @@ namespace client_tordenex
             height = 72;
             if (!is_prepare)
             {
-                g.DrawString(args["hotel_name"].ToString(), font15, Brushes.Black, new Rectangle(0, start, width, height), format_center);
+                g.DrawString(args["hotel_name"].ToString(), font8b, Brushes.Black, new Rectangle(0, start, width, height), format_center);
             }
             start += height;
 
@@ -334,7 +334,7 @@ namespace client_tordenex
             string guest_name = string.Format("{0}: {1}", Lang.GetString("print_tordenex_order_guest_name"), args["guest_name"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(guest_name, font10, Brushes.Black, new Rectangle(0, start, width, height), format_left);
+                g.DrawString(guest_name, font6, Brushes.Black, new Rectangle(0, start, width, height), format_left);
             }
             start += height;
 
@@ -342,7 +342,7 @@ namespace client_tordenex
             string mobile = string.Format("{0}: {1} {2}", Lang.GetString("print_tordenex_order_mobile"), args["areacode"].ToString(), args["mobile"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(mobile, font10, Brushes.Black, new Rectangle(0, start, width, height), format_left);
+                g.DrawString(mobile, font6, Brushes.Black, new Rectangle(0, start, width, height), format_left);
             }
             start += height;
 
@@ -350,7 +350,7 @@ namespace client_tordenex
             string certificate_no = string.Format("{0}: {1}", Lang.GetString("print_tordenex_order_certificate_no"), args["certificate_no"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(certificate_no, font10, Brushes.Black, new Rectangle(0, start, width, height), format_left);
+                g.DrawString(certificate_no, font6, Brushes.Black, new Rectangle(0, start, width, height), format_left);
             }
             start += height;
             
@@ -367,10 +367,10 @@ namespace client_tordenex
             height = 54;
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_room_name"), font10, Brushes.Black, new RectangleF(0, start, 130, height), format_left_center);
-                g.DrawString(Lang.GetString("print_tordenex_order_room_date"), font10, Brushes.Black, new RectangleF(130, start, 170, height), format_center);
-                g.DrawString(Lang.GetString("print_tordenex_order_room_night"), font10, Brushes.Black, new RectangleF(300, start, 130, height), format_center);
-                g.DrawString(Lang.GetString("print_tordenex_order_room_price"), font10, Brushes.Black, new RectangleF(430, start, 140, height), format_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_room_name"), font6, Brushes.Black, new RectangleF(0, start, 130, height), format_left_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_room_date"), font6, Brushes.Black, new RectangleF(130, start, 170, height), format_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_room_night"), font6, Brushes.Black, new RectangleF(300, start, 130, height), format_center);
+                g.DrawString(Lang.GetString("print_tordenex_order_room_price"), font6, Brushes.Black, new RectangleF(430, start, 140, height), format_center);
             }
             start += height;
 
@@ -382,12 +382,12 @@ namespace client_tordenex
                 height = 80;
                 if (!is_prepare)
                 {
-                    g.DrawString("[" + item["name"].ToString() + "]", font10, Brushes.Black, new RectangleF(0, start, 130, height), format_left_center);
+                    g.DrawString("[" + item["name"].ToString() + "]", font6, Brushes.Black, new RectangleF(0, start, 130, height), format_left_center);
                     // Substring(5) drops the first five characters of each date, e.g. "2024-05-01"
                     // becomes "05-01". A date shorter than five characters throws.
-                    g.DrawString(item["start_date"].ToString().Substring(5) + "\r\n" + item["end_date"].ToString().Substring(5), font10, Brushes.Black, new RectangleF(130, start, 170, height), format_center);
-                    g.DrawString(item["days"].ToString() + Lang.GetString("print_tordenex_order_night_unit"), font10, Brushes.Black, new RectangleF(300, start, 130, height), format_center);
-                    g.DrawString(item["price"].ToString(), font10, Brushes.Black, new RectangleF(430, start, 140, height), format_center);
+                    g.DrawString(item["start_date"].ToString().Substring(5) + "\r\n" + item["end_date"].ToString().Substring(5), font6, Brushes.Black, new RectangleF(130, start, 170, height), format_center);
+                    g.DrawString(item["days"].ToString() + Lang.GetString("print_tordenex_order_night_unit"), font6, Brushes.Black, new RectangleF(300, start, 130, height), format_center);
+                    g.DrawString(item["price"].ToString(), font6, Brushes.Black, new RectangleF(430, start, 140, height), format_center);
                 }
                 start += height+6;
             }
@@ -404,8 +404,8 @@ namespace client_tordenex
             height = 42;
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_order_price"), font10, Brushes.Black, 0, start, format_left);
-                g.DrawString(args["order_price"].ToString(), font10, Brushes.Black, new Rectangle(0, start, width - 40, height), format_right);
+                g.DrawString(Lang.GetString("print_tordenex_order_order_price"), font6, Brushes.Black, 0, start, format_left);
+                g.DrawString(args["order_price"].ToString(), font6, Brushes.Black, new Rectangle(0, start, width - 40, height), format_right);
             }
             start += height;
             
@@ -413,8 +413,8 @@ namespace client_tordenex
             height = 42;
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_discount_price"), font10, Brushes.Black, 0, start, format_left);
-                g.DrawString(args["discount_price"].ToString(), font10, Brushes.Black, new Rectangle(0, start, width - 40, height), format_right);
+                g.DrawString(Lang.GetString("print_tordenex_order_discount_price"), font6, Brushes.Black, 0, start, format_left);
+                g.DrawString(args["discount_price"].ToString(), font6, Brushes.Black, new Rectangle(0, start, width - 40, height), format_right);
             }
             start += height;
             
@@ -422,7 +422,7 @@ namespace client_tordenex
             height = 42;
             if (!is_prepare)
             {
-                g.DrawString(Lang.GetString("print_tordenex_order_paid"), font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(Lang.GetString("print_tordenex_order_paid"), font6, Brushes.Black, 0, start, format_left);
             }
             start += height;
             
@@ -435,8 +435,8 @@ namespace client_tordenex
                     // The payment label key is built from item["type"], so every type value needs
                     // a matching print_tordenex_order_pay_item_ resource string.
                     string pay_item = string.Format("{0}({1})", Lang.GetString("print_tordenex_order_pay_item_" + item["type"].ToString()),item["name"].ToString());
-                    g.DrawString(pay_item, font10, Brushes.Black, 0, start, format_left);
-                    g.DrawString(item["pay"].ToString(), font10, Brushes.Black, new Rectangle(0, start, width - 40, height), format_right);
+                    g.DrawString(pay_item, font6, Brushes.Black, 0, start, format_left);
+                    g.DrawString(item["pay"].ToString(), font6, Brushes.Black, new Rectangle(0, start, width - 40, height), format_right);
                 }
                 start += height;
             }
@@ -447,8 +447,8 @@ namespace client_tordenex
                 if (!is_prepare)
                 {
                     string pay_item = string.Format("{0}({1})", Lang.GetString("print_tordenex_order_pay_item_" + item["type"].ToString()), item["name"].ToString());
-                    g.DrawString(pay_item, font10, Brushes.Black, 0, start, format_left);
-                    g.DrawString(item["pay"].ToString(), font10, Brushes.Black, new Rectangle(0, start, width - 40, height), format_right);
+                    g.DrawString(pay_item, font6, Brushes.Black, 0, start, format_left);
+                    g.DrawString(item["pay"].ToString(), font6, Brushes.Black, new Rectangle(0, start, width - 40, height), format_right);
                 }
                 start += height;
             }
@@ -466,19 +466,19 @@ namespace client_tordenex
             string remark = string.Format("{0}: {1}", Lang.GetString("print_tordenex_order_remark"), args["remark"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(remark, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(remark, font6, Brushes.Black, 0, start, format_left);
             }
             start += 42;
 
             if (!is_prepare)
             {
-                g.DrawString(args["tips1"].ToString(), font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(args["tips1"].ToString(), font6, Brushes.Black, 0, start, format_left);
             }
             start += 42;
 
             if (!is_prepare)
             {
-                g.DrawString(args["tips2"].ToString(), font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(args["tips2"].ToString(), font6, Brushes.Black, 0, start, format_left);
             }
             start += 36;
             
@@ -824,9 +824,9 @@ namespace client_tordenex
             format_right.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
             format_right.Alignment = StringAlignment.Far;
 
-            Font font15 = new Font("微软雅黑", 8, FontStyle.Bold);
-            Font font10 = new Font("微软雅黑", 6, FontStyle.Regular);
-            Font font9 = new Font("微软雅黑", 6, FontStyle.Bold);
+            Font font8b = new Font("微软雅黑", 8, FontStyle.Bold);
+            Font font6 = new Font("微软雅黑", 6, FontStyle.Regular);
+            Font font6b = new Font("微软雅黑", 6, FontStyle.Bold);
 
             SizeF max_box = new SizeF(width, width);
 
@@ -834,7 +834,7 @@ namespace client_tordenex
             height = 72;
             if (!is_prepare)
             {
-                g.DrawString(args["hotel_name"].ToString(), font15, Brushes.Black, new Rectangle(0, start, width, height), format_center);
+                g.DrawString(args["hotel_name"].ToString(), font8b, Brushes.Black, new Rectangle(0, start, width, height), format_center);
             }
             start += height;
 
@@ -851,46 +851,46 @@ namespace client_tordenex
             string room_name = string.Format("{0}: {1}", Lang.GetString("print_tordenex_room_room_name"), args["room_name"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(room_name, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(room_name, font6, Brushes.Black, 0, start, format_left);
             }
             string start_time = string.Format("{0}: {1}", Lang.GetString("print_tordenex_room_start_time"), args["start_time"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(start_time, font10, Brushes.Black, new Rectangle(0, start, width - 36, 48), format_right);
+                g.DrawString(start_time, font6, Brushes.Black, new Rectangle(0, start, width - 36, 48), format_right);
             }
             start += 48;
 
             string guest_name = string.Format("{0}: {1}", Lang.GetString("print_tordenex_room_guest_name"), args["guest_name"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(guest_name, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(guest_name, font6, Brushes.Black, 0, start, format_left);
             }
             string end_time = string.Format("{0}: {1}", Lang.GetString("print_tordenex_room_end_time"), args["end_time"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(end_time, font10, Brushes.Black, new Rectangle(0, start, width - 36, 48), format_right);
+                g.DrawString(end_time, font6, Brushes.Black, new Rectangle(0, start, width - 36, 48), format_right);
             }
             start += 48;
 
             string deposit_amount = string.Format("{0}: {1}", Lang.GetString("print_tordenex_room_deposit_amount"), args["deposit_amount"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(deposit_amount, font9, Brushes.Black, 0, start, format_left);
+                g.DrawString(deposit_amount, font6b, Brushes.Black, 0, start, format_left);
             }
             start += 42;
 
             //footer
-            SizeF size = g.MeasureString(args["tips1"].ToString(), font10, max_box, format_center);
+            SizeF size = g.MeasureString(args["tips1"].ToString(), font6, max_box, format_center);
             if (!is_prepare)
             {
-                g.DrawString(args["tips1"].ToString(), font10, Brushes.Black, new RectangleF(0, start, width, size.Height), format_center);
+                g.DrawString(args["tips1"].ToString(), font6, Brushes.Black, new RectangleF(0, start, width, size.Height), format_center);
             }
             start += Convert.ToInt32(size.Height);
 
-            size = g.MeasureString(args["tips2"].ToString(), font10, max_box, format_center);
+            size = g.MeasureString(args["tips2"].ToString(), font6, max_box, format_center);
             if (!is_prepare)
             {
-                g.DrawString(args["tips2"].ToString(), font10, Brushes.Black, new RectangleF(0, start, width, size.Height), format_center);
+                g.DrawString(args["tips2"].ToString(), font6, Brushes.Black, new RectangleF(0, start, width, size.Height), format_center);
             }
             start += Convert.ToInt32(size.Height);
 
@@ -931,9 +931,9 @@ namespace client_tordenex
             StringFormat format_left = new StringFormat();
             format_left.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
 
-            Font font15 = new Font("微软雅黑", 8, FontStyle.Bold);
-            Font font10 = new Font("微软雅黑", 6, FontStyle.Regular);
-            Font font10b = new Font("微软雅黑", 6, FontStyle.Bold | FontStyle.Italic);
+            Font font8b = new Font("微软雅黑", 8, FontStyle.Bold);
+            Font font6 = new Font("微软雅黑", 6, FontStyle.Regular);
+            Font font6b = new Font("微软雅黑", 6, FontStyle.Bold | FontStyle.Italic);
 
             SizeF max_box = new SizeF(width, width);
 
@@ -941,7 +941,7 @@ namespace client_tordenex
             height = 72;
             if (!is_prepare)
             {
-                g.DrawString(args["hotel_name"].ToString(), font15, Brushes.Black, new Rectangle(0, start, width, height), format_center);
+                g.DrawString(args["hotel_name"].ToString(), font8b, Brushes.Black, new Rectangle(0, start, width, height), format_center);
             }
             start += height;
 
@@ -957,37 +957,37 @@ namespace client_tordenex
             string owner = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_room_owner"), args["owner"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(owner, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(owner, font6, Brushes.Black, 0, start, format_left);
             }
             start += 48;
 
             string room_name = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_room_room_name"), args["room_name"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(room_name, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(room_name, font6, Brushes.Black, 0, start, format_left);
             }
             start += 48;
 
             string start_time = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_room_start_time"), args["start_time"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(start_time, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(start_time, font6, Brushes.Black, 0, start, format_left);
             }
             start += 48;
 
             string end_time = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_room_end_time"), args["end_time"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(end_time, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(end_time, font6, Brushes.Black, 0, start, format_left);
             }
             start += 48;
 
 
             //footer
-            SizeF size = g.MeasureString(args["tips"].ToString(), font10b, max_box, format_center);
+            SizeF size = g.MeasureString(args["tips"].ToString(), font6b, max_box, format_center);
             if (!is_prepare)
             {
-                g.DrawString(args["tips"].ToString(), font10b, Brushes.Black, new RectangleF(0, start, width, size.Height), format_center);
+                g.DrawString(args["tips"].ToString(), font6b, Brushes.Black, new RectangleF(0, start, width, size.Height), format_center);
             }
             start += Convert.ToInt32(size.Height);
 
@@ -1007,14 +1007,14 @@ namespace client_tordenex
             StringFormat format_left = new StringFormat();
             format_left.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
 
-            Font font15 = new Font("微软雅黑", 8, FontStyle.Bold);
-            Font font10 = new Font("微软雅黑", 6, FontStyle.Regular);
+            Font font8b = new Font("微软雅黑", 8, FontStyle.Bold);
+            Font font6 = new Font("微软雅黑", 6, FontStyle.Regular);
 
             //hotel center
             height = 72;
             if (!is_prepare)
             {
-                g.DrawString(args["hotel_name"].ToString(), font15, Brushes.Black, new Rectangle(0, start, width, height), format_center);
+                g.DrawString(args["hotel_name"].ToString(), font8b, Brushes.Black, new Rectangle(0, start, width, height), format_center);
             }
             start += height;
 
@@ -1029,7 +1029,7 @@ namespace client_tordenex
             string owner = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_master_owner"), args["owner"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(owner, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(owner, font6, Brushes.Black, 0, start, format_left);
             }
             start += 48;
 
@@ -1062,7 +1062,7 @@ namespace client_tordenex
             card_type = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_master_card_type"), card_type);
             if (!is_prepare)
             {
-                g.DrawString(card_type, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(card_type, font6, Brushes.Black, 0, start, format_left);
             }
             start += 48;
 
@@ -1072,14 +1072,14 @@ namespace client_tordenex
                 string time_periods = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_master_time_periods"), args["time_periods"].ToString());
                 if (!is_prepare)
                 {
-                    g.DrawString(time_periods, font10, Brushes.Black, 0, start, format_left);
+                    g.DrawString(time_periods, font6, Brushes.Black, 0, start, format_left);
                 }
                 start += 48;
 
                 string end_date = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_master_end_date"), args["end_date"].ToString());
                 if (!is_prepare)
                 {
-                    g.DrawString(end_date, font10, Brushes.Black, 0, start, format_left);
+                    g.DrawString(end_date, font6, Brushes.Black, 0, start, format_left);
                 }
                 start += 48;
             }
@@ -1088,7 +1088,7 @@ namespace client_tordenex
             string remark = string.Format("{0}: {1}", Lang.GetString("print_qrmaster_master_remark"), args["remark"].ToString());
             if (!is_prepare)
             {
-                g.DrawString(remark, font10, Brushes.Black, 0, start, format_left);
+                g.DrawString(remark, font6, Brushes.Black, 0, start, format_left);
             }
             start += 48;
            
